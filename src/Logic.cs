@@ -111,9 +111,11 @@ namespace ServiceBridge
                             OnMessageSending();
                         sw.AutoFlush = true;
                         sw.WriteLine(msg);
-                        // Waits until the helper has read the request before this side starts
-                        // reading its reply.
-                        pipe.WaitForPipeDrain();
+                        // On Windows, waits until the helper has read the request before this side
+                        // starts reading its reply; elsewhere the call is not supported and the
+                        // ReadLine below already waits for the reply.
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                            pipe.WaitForPipeDrain();
                         // Only the first line of the reply is read, so the helper must answer on a
                         // single line.
                         String retVal = new StreamReader(pipe).ReadLine();
