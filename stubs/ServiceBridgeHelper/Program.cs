@@ -26,12 +26,12 @@ namespace ServiceBridge.Helper
                 Environment.Exit(0);
             }) { IsBackground = true }.Start();
 
+            var json = new JavaScriptSerializer();
             string dataPath = args[2];
             string baseFolder = dataPath.Substring(0, dataPath.Length - DataPath(args[4]).Length);
             var prohibited = File.Exists(args[3])
-                ? new JavaScriptSerializer().Deserialize<List<string>>(File.ReadAllText(args[3]))
+                ? json.Deserialize<List<string>>(File.ReadAllText(args[3]))
                 : new List<string>();
-            var json = new JavaScriptSerializer();
 
             // One server for the whole run: a queued client waits on it while another is served.
             using (var pipe = new NamedPipeServerStream("tmp-jalnetro.com.RWServices", PipeDirection.InOut))
