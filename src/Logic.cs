@@ -164,8 +164,8 @@ namespace ServiceBridge
                 // the remaining HTML is stripped.
                 definitionWithNoHTML = rgxExplainTag.Replace(definitionWithNoHTML, "\n");
                 definitionWithNoHTML = rgxHTML.Replace(definitionWithNoHTML, "");
-                //Get rid of those double spaces
-                definitionWithNoHTML = definitionWithNoHTML.Replace("  ", "");
+                //Turn double spaces into single ones
+                definitionWithNoHTML = definitionWithNoHTML.Replace("  ", " ");
                 data.data.results[i].definition = definitionWithNoHTML;
             }
 

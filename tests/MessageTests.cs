@@ -29,7 +29,7 @@ namespace ServiceBridge.Tests
         {
             string definition = "<span class=\"thd_es_homographRef\">casa<sup>2</sup></span>"
                 + "<span class=\"thd_es_se1\"><b>edificio</b> &amp; hogar</span>"
-                + "<span class=\"thd_es_df\"><span class=\"thd_es_se2_num\">2. </span>familia</span>";
+                + "<span class=\"thd_es_df\"><span class=\"thd_es_se2_num\">2. </span>familia  numerosa</span>";
             string reply = new JObject
             {
                 ["type"] = "data",
@@ -42,7 +42,7 @@ namespace ServiceBridge.Tests
 
             var cleaned = Logic.CleanDictionaryResponse(reply);
 
-            Assert.Equal(new[] { "", "edificio & hogar", "familia" }, cleaned.data.results.Select(r => r.definition));
+            Assert.Equal(new[] { "", "edificio & hogar", "familia numerosa" }, cleaned.data.results.Select(r => r.definition));
             Assert.All(cleaned.data.results, r => Assert.Null(r.word));
             Assert.Null(cleaned.type);
             Assert.Null(cleaned.data.function);
