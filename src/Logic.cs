@@ -73,12 +73,12 @@ namespace ServiceBridge
 
                 string prohibitPath = System.IO.Path.Combine(ApplicationSettings.Instance.CurrentPath.AdminPath,Constants.ProhibitFileName);
                 
-                int cuprID = Process.GetCurrentProcess().Id;
+                int currentProcessId = Process.GetCurrentProcess().Id;
 
                 // Argument order is positional: guid, parent process id, data path, prohibit path,
                 // language, user path. Paths are quoted because they may contain spaces; the
                 // language is not.
-                string progArgs = string.Format("{0} {1} \"{2}\" \"{3}\" {4} \"{5}\"", Constants.ServiceBrigdeGuid, cuprID, dataPath, prohibitPath, ApplicationSettings.Instance.AppBar.Language, ApplicationSettings.Instance.CurrentPath.UserPath);
+                string progArgs = string.Format("{0} {1} \"{2}\" \"{3}\" {4} \"{5}\"", Constants.ServiceBrigdeGuid, currentProcessId, dataPath, prohibitPath, ApplicationSettings.Instance.AppBar.Language, ApplicationSettings.Instance.CurrentPath.UserPath);
 
 
 
