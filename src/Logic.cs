@@ -188,7 +188,7 @@ namespace ServiceBridge
         {
             // The language is sent both on the envelope and inside the payload, and additionalData
             // likewise appears at both levels.
-            string requestStr = JsonConvert.SerializeObject(new IPCMessage()
+            return JsonConvert.SerializeObject(new IPCMessage()
             {
                 type = "data",
                 culture = ApplicationSettings.Instance.AppBar.Language,
@@ -201,7 +201,6 @@ namespace ServiceBridge
                 },
                 additionalData = additionalData
             });
-            return requestStr;
         }
 
         public static void CurrentLanguageChanged(string culture)
